@@ -124,7 +124,7 @@ namespace OpenNWNPatcher.Gui
 			//Check and change the information of the server
 			if (serverInfo.ServerStatus == "openplaying") serverInfo.ServerStatus = "Running, login at will";
 			//Convert new lines in the description to new lines in the display of the information
-			serverInfo.ServerDescript = serverInfo.ServerDescript.Replace("\n", "\r\n\t");
+			serverInfo.ServerDescript = (serverInfo.ServerDescript ?? "").Replace("\n", "\r\n\t");
 
 			//Display all server information on textbox
 			tboxServerInfo.Text = "Server Information:\r\nServer Name:\t" + serverInfo.GameName +

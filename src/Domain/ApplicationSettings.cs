@@ -11,7 +11,7 @@ namespace OpenNWNPatcher.Domain
 {
     class ApplicationSettings
     {
-        private const String APPSETT_XML_PATH = @"Res\ApplicationSettings.xml";
+        private const String APPSETT_XML_PATH = @"Res/ApplicationSettings.xml";
         private XmlDocument xmlDocAppSettings;
         private String _nwnGamePath;
 
@@ -122,7 +122,7 @@ namespace OpenNWNPatcher.Domain
 
             if (gameLocation.Length > 0 && gameLocation[gameLocation.Length - 1] != '\\')
             {
-                gameLocation += "\\";
+                gameLocation += Path.DirectorySeparatorChar;
             }
 
             return gameLocation;
