@@ -136,7 +136,7 @@ namespace OpenNWNPatcher.Gui
 "\r\nServer Version:\t" + serverInfo.Build + " " + serverInfo.Expansion +
 "\r\nServer Description:\t" + serverInfo.ServerDescript +
 "\r\n\r\nAdditional information:\r\nCharacter Vault:\t" + serverInfo.CharacterVault +
-"\r\nServer IP: \t" + serverInfo.ServerIP.ToString() + ":" + serverInfo.ServerPort +
+"\r\nServer IP: \t" + serverInfo.ServerIP + ":" + serverInfo.ServerPort +
 "\r\nLevel Range:\t" + serverInfo.MinLevel + "-" + serverInfo.MaxLevel +
 "\r\nPlayerVsPlayer:\t" + serverInfo.PvP +
 "\r\nOnly one Party:\t" + serverInfo.OneParty +
@@ -246,7 +246,12 @@ namespace OpenNWNPatcher.Gui
 			}
 
 			//Get video resolution from the text inputs into a video resolution size struct
-			_clientInfo.VidRes = new SizeF(float.Parse(tbVidWidth.Text), float.Parse(tbVidHeight.Text));
+			if (!float.TryParse(tbVidWidth.Text, out float vidWidth) || !float.TryParse(tbVidHeight.Text, out float vidHeight))
+			{
+				MessageBox.Show("Video resolution width and height have to be numbers");
+				return;
+			}
+			_clientInfo.VidRes = new SizeF(vidWidth, vidHeight);
 			//Get how to display the window by checkbox
 			if (cbWindowed.Checked)
 			{

@@ -72,6 +72,11 @@ namespace OpenNWNPatcher.Domain
 				{
 					System.Windows.Forms.MessageBox.Show(ex.ToString());
 				}
+				else
+				{
+					System.Windows.Forms.MessageBox.Show(ex.Message);
+				}
+				throw;
 			}
 			this.getClientInfo(clientInfo);
 			this.getNwnCustomCont(clientInfo);

@@ -15,9 +15,9 @@ namespace OpenNWNPatcher.Tests
 {
     public class ServerTests
     {
-        private static StatusServer startServer()
+        private static StatusServer startServer(String settingsPath = "server.ini")
         {
-            var server = new StatusServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.ini"), 0);
+            var server = new StatusServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, settingsPath), 0);
             new Thread(server.Run) { IsBackground = true }.Start();
             return server;
         }
@@ -52,8 +52,13 @@ namespace OpenNWNPatcher.Tests
         {
             using (var server = startServer())
             using (new Workspace(server.Port))
+            using (Workspace.AnswerMessageBoxes())
             {
                 var form = showAndSelectServer();
+                form.Controls["tbVidWidth"].Text = "";
+                ((Button)form.Controls["btnPlay"]).PerformClick();
+                Assert.False(form.IsDisposed || File.Exists("nwn/nwmain.log"));
+
                 ((CheckBox)form.Controls["cbDMClient"]).Checked = true;
                 form.Controls["tbServPass"].Text = "secret";
                 form.Controls["tbLoginUsr"].Text = "Other";
@@ -89,6 +94,29 @@ namespace OpenNWNPatcher.Tests
                     form.Controls["tboxStatus"].Text);
                 Assert.True(form.Controls["btnPlay"].Enabled);
             }
+        }
+
+        [Fact]
+        public void SelectingAServerWithAnUnknownHostOrAShortAnswer_SaysWhatCouldNotBeDone()
+        {
+            using (new Workspace())
+            {
+                File.WriteAllText("Res/StandinServer.xml", File.ReadAllText("Res/StandinServer.xml").Replace("127.0.0.1", "no.such.host.invalid"));
+                using (var form = showAndSelectServer())
+                {
+                    Assert.Contains("Server Name:\tCouldn't connect to server IP", form.Controls["tboxServerInfo"].Text);
+                }
+            }
+            String shortSettings = Path.GetTempFileName();
+            File.WriteAllText(shortSettings, "Header=BNES\nServerName=Short\n");
+            using (var server = startServer(shortSettings))
+            using (new Workspace(server.Port))
+            using (var form = showAndSelectServer())
+            {
+                Assert.Contains("Server Name:\tCouldn't read server info from server", form.Controls["tboxServerInfo"].Text);
+                Assert.True(form.Controls["btnPlay"].Enabled);
+            }
+            File.Delete(shortSettings);
         }
 
         [Fact]

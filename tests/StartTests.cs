@@ -30,6 +30,17 @@ namespace OpenNWNPatcher.Tests
         }
 
         [Fact]
+        public void StartWithoutAnIniFile_StopsWithTheMissingFile()
+        {
+            using (new Workspace())
+            using (Workspace.AnswerMessageBoxes())
+            {
+                File.Delete("nwn/nwnplayer.ini");
+                Assert.Contains("nwnplayer.ini", Assert.Throws<FileNotFoundException>(() => new MainFrame()).Message);
+            }
+        }
+
+        [Fact]
         public void IniRules_SectionsKeptWindowedModeAddedOnceUnknownKeyNotFound()
         {
             using (new Workspace())

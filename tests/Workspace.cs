@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,6 +29,17 @@ namespace OpenNWNPatcher.Tests
             String serverFile = Path.Combine(Folder, "Res", "StandinServer.xml");
             File.WriteAllText(serverFile, File.ReadAllText(serverFile).Replace(">5121<", ">" + serverPort + "<"));
             Environment.CurrentDirectory = Folder;
+        }
+
+        /// <summary>
+        /// Closes each message box shown on this thread, as a user's OK, until disposed
+        /// </summary>
+        public static Timer AnswerMessageBoxes()
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList().ForEach(form => form.Close());
+            timer.Start();
+            return timer;
         }
 
         public void Dispose()

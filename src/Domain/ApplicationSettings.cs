@@ -182,7 +182,18 @@ namespace OpenNWNPatcher.Domain
             }
             catch (FormatException)
             {
-                serverInfo.ServerIP = Dns.GetHostEntry(IP).AddressList[0];
+                try
+                {
+                    serverInfo.ServerIP = Dns.GetHostEntry(IP).AddressList[0];
+                }
+                catch (Exception ex)
+                {
+                    // The server address stays unknown, its status then says it couldn't connect
+                    if (MainFrame.DebugMode)
+                    {
+                        MessageBox.Show(ex.ToString());
+                    }
+                }
             }
             
             serverInfo.ServerPort = int.Parse(xmlServerDoc.DocumentElement.ChildNodes[2].InnerText);

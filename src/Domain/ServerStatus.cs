@@ -19,12 +19,13 @@ namespace OpenNWNPatcher.Domain
             newSock.SetSocketOption(SocketOptionLevel.Socket,
                 SocketOptionName.ReceiveTimeout, 1500);
 
-            IPEndPoint epServer = new IPEndPoint(servInfo.ServerIP, servInfo.ServerPort);
+            IPEndPoint epServer = null;
             String recdServerInfo = "";
 
             // Connect
             try
             {
+                epServer = new IPEndPoint(servInfo.ServerIP, servInfo.ServerPort);
                 newSock.Connect(epServer);
             }
             catch (Exception ex)
@@ -86,7 +87,19 @@ namespace OpenNWNPatcher.Domain
             // Generate Serverinfo
             if (!String.IsNullOrEmpty(recdServerInfo))
             {
-                GenerateServerInfo(recdServerInfo, servInfo);
+                try
+                {
+                    GenerateServerInfo(recdServerInfo, servInfo);
+                }
+                catch (Exception ex)
+                {
+                    servInfo.GameName = "Couldn't read server info from server";
+
+                    if (MainFrame.DebugMode)
+                    {
+                        MessageBox.Show(ex.ToString());
+                    }
+                }
             }
         }
 
