@@ -94,9 +94,7 @@ namespace OpenNWNPatcher.Gui
 				cbWindowed.Checked = true;
 			}
 
-			//Get NWN path from database, retrieved into ApplicationSettings class
-			string nwnPath = _appSettings.GetNwnPath();
-			//Retrieve list of servers from database also in ApplicationSettings class
+			//Retrieve list of servers from database in ApplicationSettings class
 			List<ServerInfo> servers = _appSettings.GetServers();
 			tboxStatus.Text += "\r\nNeverwinter nights server loaded";
 
@@ -270,22 +268,22 @@ namespace OpenNWNPatcher.Gui
 			//Start NWN launcher Executable
 			NWNClient.StartInfo.FileName = _clientInfo.ClientPath + @"nwmain.exe";
 			//Create the arguments to start the client
-			var _args = "";
+			var args = "";
 			//Check if DM client is to be started
 			if (cbDMClient.Checked)
 			{
-				_args += @"-dmc ";
+				args += @"-dmc ";
 			}
 			//Build the rest of the arguments of starting the client
-			_args += @"+connect " + servInfo.ServerIP + ":" + servInfo.ServerPort + @" ";
+			args += @"+connect " + servInfo.ServerIP + ":" + servInfo.ServerPort + @" ";
 			//Check if password is present
 			if (!String.IsNullOrEmpty(tbServPass.Text))
 			{
-				_args += @"+password " + tbServPass.Text + @" ";
+				args += @"+password " + tbServPass.Text + @" ";
 			}
 			
 			//Set arguments on process
-			NWNClient.StartInfo.Arguments = _args;
+			NWNClient.StartInfo.Arguments = args;
 			//Set directory for client to launch in
 			NWNClient.StartInfo.WorkingDirectory = _clientInfo.ClientPath;
 			//Minimize the window 
